@@ -153,8 +153,8 @@ namespace Evveto.GroupWise.SystemDiscovery
 			this.stringCollection.Add("Description: " + ((DIADDomain) domain).Description);
 			this.stringCollection.Add("DistinguishedName: " + ((DIADDomain) domain).DistinguishedName);
 			this.stringCollection.Add("DomainType: " + ((DIADDomain) domain).DomainType);
-			// The flag is true only when the domain type equals domSecondary.
-			bool isPrimaryDomain = (((DIADDomain) domain).DomainType == DomainTypeConstants.domSecondary) ? true : false;
+			// The flag is true only when the domain type equals domPrimary.
+			bool isPrimaryDomain = (((DIADDomain) domain).DomainType == DomainTypeConstants.domPrimary) ? true : false;
 
 			this.stringCollection.Add("Primary Domain: " + isPrimaryDomain);
 			this.stringCollection.Add("NDSTree: " + ((DIADDomain) domain).NDSTree);
