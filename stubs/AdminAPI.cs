@@ -4,7 +4,6 @@
 // unreadable="true" throws when an iterator reaches it. SystemClass and DomainsIteratorClass are
 // shaped as COM classes so that the program gets real runtime-callable wrappers (ComRegistration.cs).
 using System;
-using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Xml;

@@ -15,14 +15,12 @@ namespace Evveto.GroupWise.SystemDiscovery.Tests
             "<postoffice Name='PO1' DistinguishedName='PO1.Dom1.Org'/><postoffice Name='PO2'/></domain>" +
             "<domain Name='Dom2' DomainType='domSecondary'><postoffice Name='PO3'/></domain>";
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private readonly string folder = NewFolder();
         private readonly StringCollection log = new StringCollection();
         private readonly TreeView treeView = new TreeView();
 
-        public DiscoveryTests()
-        {
-            Directory.CreateDirectory(folder);
-        }
+        internal static string NewFolder() =>
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 
         /// <summary>Writes a system of the given domains as a file of the admin API stand-in.</summary>
         internal static void WriteSystem(string file, string domains)

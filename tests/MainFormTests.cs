@@ -9,8 +9,7 @@ namespace Evveto.GroupWise.SystemDiscovery.Tests
         [Fact]
         public void ConnectButtonFillsTheTreeAndWritesTheFiles()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
+            string folder = DiscoveryTests.NewFolder();
             // Mono finds the application data folder, and so the INI file and the output, here.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
             DiscoveryTests.WriteSystem(Path.Combine(folder, "system.xml"),

@@ -10,8 +10,7 @@ namespace Evveto.GroupWise.SystemDiscovery.Tests
         [Fact]
         public void EmailAttachesTheLogsThatExist()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
+            string folder = DiscoveryTests.NewFolder();
             string xmlLog = Path.Combine(folder, "discovery.xml");
             string domainLog = Path.Combine(folder, "domain.log");
             File.WriteAllText(xmlLog, "<system/>");
