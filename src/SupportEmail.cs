@@ -20,8 +20,8 @@ namespace Evveto.GroupWise.SystemDiscovery
 
         /// <summary>
         /// Drives the GroupWise client through its command interface: it opens a new mail, waits
-        /// for the form, then adds the logs, the recipient and the subject. Assigning to cursor
-        /// only changes the local parameter, not the caller's cursor.
+        /// for the form, then adds the logs, the recipient and the subject. The wait cursor
+        /// shows while it runs.
         /// </summary>
         public void CreateEmail(string xmlLogPath, string domainLogPath, string dnLogpath, Cursor cursor)
         {
@@ -29,7 +29,7 @@ namespace Evveto.GroupWise.SystemDiscovery
             GWCommander commander = null;
             try
             {
-                cursor = Cursors.WaitCursor;
+                Cursor.Current = Cursors.WaitCursor;
                 commander = new GWCommanderClass();
                 commander.Execute("NewMail()", ref result);
 
@@ -73,7 +73,7 @@ namespace Evveto.GroupWise.SystemDiscovery
             }
             catch (System.Exception ex)
             {
-                cursor = Cursors.Default;
+                Cursor.Current = Cursors.Default;
                 MessageBox.Show("Unable to create the support email. Please start the GroupWise and try again. If the problem persists, please send the log files to support (support@helpdesk.example). The following error message generated: " + Environment.NewLine + ex.Message, "GroupWise System Discovery Tester");
             }
             finally
@@ -82,7 +82,7 @@ namespace Evveto.GroupWise.SystemDiscovery
                 // its construction failed.
                 if (commander != null)
                 {
-                    cursor = Cursors.Default;
+                    Cursor.Current = Cursors.Default;
                     Marshal.ReleaseComObject(commander);
                     commander = null;
                 }

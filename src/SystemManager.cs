@@ -99,9 +99,11 @@ namespace Evveto.GroupWise.SystemDiscovery
 				Marshal.ReleaseComObject( systemObject );
 				systemObject = null;
 				// Saving in the finally block writes whatever nodes were added before a failure,
-				// even just the declaration, and the exception still propagates. If Save itself
-				// throws, that exception replaces the one from the connection.
-				this.xmlDoc.Save(xmlFilePath);
+				// and the exception still propagates. Before the system element is added the
+				// document has no root, and it is not saved, so the connection's error is the one
+				// the caller sees.
+				if (this.xmlDoc.DocumentElement != null)
+					this.xmlDoc.Save(xmlFilePath);
 			}
 
 			return connected;
@@ -261,10 +263,11 @@ namespace Evveto.GroupWise.SystemDiscovery
 				//	release the COM object reference
 				Marshal.ReleaseComObject( systemObject );
 				systemObject = null;
-				// The file is saved here whether or not the connection succeeded, so a failed run
-				// still overwrites the file at xmlFilePath. If Save throws, it hides any earlier
-				// exception.
-				this.xmlDoc.Save(xmlFilePath);
+				// The file is saved here whether or not the connection succeeded, once the system
+				// element is there; a run that failed before it leaves the file at xmlFilePath as it
+				// was, and the connection's error is the one the caller sees.
+				if (this.xmlDoc.DocumentElement != null)
+					this.xmlDoc.Save(xmlFilePath);
 
 			}
 

@@ -56,6 +56,10 @@ namespace Evveto.GroupWise.SystemDiscovery.Tests
             Assert.Contains("APIMajorVersion: 1", log.Cast<string>());
             Assert.Equal(new[] { "Primary Domain: True", "Primary Domain: False" },
                 log.Cast<string>().Where(line => line.StartsWith("Primary Domain")));
+
+            // A failed connection shows its own error, and the last run's XML file is kept.
+            Assert.Throws<FileNotFoundException>(() => new SystemManager(log, new TreeView()).Connect(NewFolder(), xmlFile));
+            Assert.Equal("Sys(Dom1(PO1,PO2),Dom2(PO3))", XmlOutline(xmlFile));
         }
 
         [Fact]
@@ -67,6 +71,7 @@ namespace Evveto.GroupWise.SystemDiscovery.Tests
 
             Assert.True(new SystemManager(log, treeView).Connect("PO1.Dom1.Org", "TREE", xmlFile));
             Assert.Equal("Sys(Dom1(PO1,PO2),Dom2(PO3))", XmlOutline(xmlFile));
+            Assert.Throws<FileNotFoundException>(() => new SystemManager(log, new TreeView()).Connect("PO1.Dom1.Org", "NOTREE", xmlFile));
 
             TreeView emptyTree = new TreeView();
             Assert.False(new SystemManager(log, emptyTree).Connect("", "TREE", xmlFile));
