@@ -45,14 +45,14 @@ namespace Evveto.GroupWise.SystemDiscovery
         /// </summary>
         private XmlNode AddXmlNode(string nodeName, string nodeValue, XmlNode rootNode)
         {
-            XmlElement element1 = xmlDoc.CreateElement("", nodeName, "");
-            XmlText text1 = xmlDoc.CreateTextNode(nodeValue);
+            XmlElement element = xmlDoc.CreateElement("", nodeName, "");
+            XmlText textNode = xmlDoc.CreateTextNode(nodeValue);
 
-            element1.AppendChild(text1);
+            element.AppendChild(textNode);
             if (rootNode == null)
-                return xmlDoc.AppendChild(element1);
+                return xmlDoc.AppendChild(element);
             else
-                return rootNode.AppendChild(element1);
+                return rootNode.AppendChild(element);
         }
 
         /// <summary>
@@ -132,9 +132,9 @@ namespace Evveto.GroupWise.SystemDiscovery
             {
                 // ReleaseComObject returns the remaining reference count; the loop drives it to
                 // zero so the underlying object is freed at once.
-                int num1 = System.Runtime.InteropServices.Marshal.ReleaseComObject(iterator);
-                while (num1 > 0)
-                    num1 = System.Runtime.InteropServices.Marshal.ReleaseComObject(iterator);
+                int referenceCount = System.Runtime.InteropServices.Marshal.ReleaseComObject(iterator);
+                while (referenceCount > 0)
+                    referenceCount = System.Runtime.InteropServices.Marshal.ReleaseComObject(iterator);
 
                 iterator = null;
             }
@@ -179,18 +179,18 @@ namespace Evveto.GroupWise.SystemDiscovery
                             break;
                         }
                     }
-                    catch (System.Exception ex3)
+                    catch (System.Exception nextException)
                     {
                         domain = null;
                         ResetIterator();
-                        scLog.Add("GetDomainUsingSkip() Failed to access the domain. Domain index: " + currentIndex + ". Error message: " + ex3.Message);
+                        scLog.Add("GetDomainUsingSkip() Failed to access the domain. Domain index: " + currentIndex + ". Error message: " + nextException.Message);
                     }
                 }
-                catch (System.Exception ex2)
+                catch (System.Exception skipException)
                 {
                     domain = null;
                     ResetIterator();
-                    scLog.Add("GetDomainUsingSkip() Failed to skip the domain. Domain index: " + currentIndex + ". Error message: " + ex2.Message);
+                    scLog.Add("GetDomainUsingSkip() Failed to skip the domain. Domain index: " + currentIndex + ". Error message: " + skipException.Message);
                     // A failing Skip is treated as running past the end, so the caller ends its
                     // skipping loop.
                     lastItem = true;

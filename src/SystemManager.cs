@@ -291,7 +291,7 @@ namespace Evveto.GroupWise.SystemDiscovery
 
 				// Post office elements are children of the domain element passed in, with the name
 				// as their text.
-				XmlNode poNode = AddXmlNode("postoffice", ((DIADPostOffice) postOffice).Name, parentNode);
+				AddXmlNode("postoffice", ((DIADPostOffice) postOffice).Name, parentNode);
 
 				this.stringCollection.Add("");
 				
