@@ -148,30 +148,28 @@ namespace Evveto.GroupWise.SystemDiscovery
 		/// </param>
 		private void PrintDomainProperties( Domain domain, bool printPOProperties, XmlNode parentNode, TreeNode domainTreeNode)
 		{
-			// Every access casts to DIADDomain, so a domain object of another type throws
-			// InvalidCastException.
-			this.stringCollection.Add("Name: " + ((DIADDomain) domain).Name);
-			this.stringCollection.Add("Path: " + ((DIADDomain) domain).Path);
-			this.stringCollection.Add("Description: " + ((DIADDomain) domain).Description);
-			this.stringCollection.Add("DistinguishedName: " + ((DIADDomain) domain).DistinguishedName);
-			this.stringCollection.Add("DomainType: " + ((DIADDomain) domain).DomainType);
+			this.stringCollection.Add("Name: " + domain.Name);
+			this.stringCollection.Add("Path: " + domain.Path);
+			this.stringCollection.Add("Description: " + domain.Description);
+			this.stringCollection.Add("DistinguishedName: " + domain.DistinguishedName);
+			this.stringCollection.Add("DomainType: " + domain.DomainType);
 			// The flag is true only when the domain type equals domPrimary.
-			bool isPrimaryDomain = (((DIADDomain) domain).DomainType == DomainTypeConstants.domPrimary) ? true : false;
+			bool isPrimaryDomain = domain.DomainType == DomainTypeConstants.domPrimary;
 
 			this.stringCollection.Add("Primary Domain: " + isPrimaryDomain);
-			this.stringCollection.Add("NDSTree: " + ((DIADDomain) domain).NDSTree);
-			this.stringCollection.Add("ObjType: " + ((DIADDomain) domain).ObjType);
-			this.stringCollection.Add("Version: " + ((DIADDomain) domain).Version);
-			this.stringCollection.Add("LastModifiedBy: " + ((DIADDomain) domain).LastModifiedBy);
+			this.stringCollection.Add("NDSTree: " + domain.NDSTree);
+			this.stringCollection.Add("ObjType: " + domain.ObjType);
+			this.stringCollection.Add("Version: " + domain.Version);
+			this.stringCollection.Add("LastModifiedBy: " + domain.LastModifiedBy);
 
 			// The domain element is created before the post offices are listed, so their elements
 			// nest inside it.
-			XmlNode domainNode = AddXmlNode("domain", ((DIADDomain) domain).Name, parentNode);
+			XmlNode domainNode = AddXmlNode("domain", domain.Name, parentNode);
 
 			if(printPOProperties)
 			{
 				this.stringCollection.Add("");
-				this.stringCollection.Add("Available Post Offices in '" + ((DIADDomain) domain).Name + "' domain...");
+				this.stringCollection.Add("Available Post Offices in '" + domain.Name + "' domain...");
 
 				EnnumeratePostOffice(domain,domainNode, domainTreeNode );
 			}
@@ -194,7 +192,7 @@ namespace Evveto.GroupWise.SystemDiscovery
 
 				// The tree node is added before the properties are printed, so post offices can
 				// attach to it during enumeration.
-				TreeNode theNode = new TreeNode( ((DIADDomain)domain).Name );
+				TreeNode theNode = new TreeNode( domain.Name );
 				rootNode.Nodes.Add( theNode );
 
 				// Debug output portion
@@ -276,8 +274,7 @@ namespace Evveto.GroupWise.SystemDiscovery
 
 		private void EnnumeratePostOffice(Domain domain, XmlNode parentNode, TreeNode domainTreeNode)
 		{
-			// The cast to DIADDomain throws if the domain is of another type.
-			PostOfficesIterator iterator = ((DIADDomain)domain).PostOffices.CreateIterator();
+			PostOfficesIterator iterator = domain.PostOffices.CreateIterator();
 			// Reset puts the iterator at the start before the first Next.
 			iterator.Reset();
 			PostOffice postOffice = iterator.Next();
@@ -287,11 +284,11 @@ namespace Evveto.GroupWise.SystemDiscovery
 				this.stringCollection.Add("");
 
 				PrintPostOfficeProperties(postOffice);
-				domainTreeNode.Nodes.Add(new TreeNode(((DIADPostOffice) postOffice).Name));
+				domainTreeNode.Nodes.Add(new TreeNode(postOffice.Name));
 
 				// Post office elements are children of the domain element passed in, with the name
 				// as their text.
-				AddXmlNode("postoffice", ((DIADPostOffice) postOffice).Name, parentNode);
+				AddXmlNode("postoffice", postOffice.Name, parentNode);
 
 				this.stringCollection.Add("");
 				
@@ -301,18 +298,18 @@ namespace Evveto.GroupWise.SystemDiscovery
 
 		private void PrintPostOfficeProperties(PostOffice postOffice)
 		{
-			this.stringCollection.Add("Name: " + ((DIADPostOffice) postOffice).Name);
-			this.stringCollection.Add("Path: " + ((DIADPostOffice) postOffice).Path);
-			this.stringCollection.Add("Description: " + ((DIADPostOffice) postOffice).Description);
-			this.stringCollection.Add("DistinguishedName: " + ((DIADPostOffice) postOffice).DistinguishedName);
-			this.stringCollection.Add("ObjType: " + ((DIADPostOffice) postOffice).ObjType);
-			this.stringCollection.Add("Version: " + ((DIADPostOffice) postOffice).Version);
-			this.stringCollection.Add("LastModifiedBy: " + ((DIADPostOffice) postOffice).LastModifiedBy);
-			this.stringCollection.Add("ObjectID: " + ((DIADPostOffice) postOffice).ObjectID);
-			this.stringCollection.Add("External: " + ((DIADPostOffice) postOffice).External);
-			this.stringCollection.Add("DefaultSecurityLevel: " + ((DIADPostOffice) postOffice).DefaultSecurityLevel);
-			this.stringCollection.Add("AccessMode: " + ((DIADPostOffice) postOffice).AccessMode);
-			this.stringCollection.Add("DeliveryMode: " + ((DIADPostOffice) postOffice).DeliveryMode);
+			this.stringCollection.Add("Name: " + postOffice.Name);
+			this.stringCollection.Add("Path: " + postOffice.Path);
+			this.stringCollection.Add("Description: " + postOffice.Description);
+			this.stringCollection.Add("DistinguishedName: " + postOffice.DistinguishedName);
+			this.stringCollection.Add("ObjType: " + postOffice.ObjType);
+			this.stringCollection.Add("Version: " + postOffice.Version);
+			this.stringCollection.Add("LastModifiedBy: " + postOffice.LastModifiedBy);
+			this.stringCollection.Add("ObjectID: " + postOffice.ObjectID);
+			this.stringCollection.Add("External: " + postOffice.External);
+			this.stringCollection.Add("DefaultSecurityLevel: " + postOffice.DefaultSecurityLevel);
+			this.stringCollection.Add("AccessMode: " + postOffice.AccessMode);
+			this.stringCollection.Add("DeliveryMode: " + postOffice.DeliveryMode);
 		}//end PrintPostOfficeProperties
 
 		private XmlNode AddXmlNode( string nodeName, string nodeValue, XmlNode rootNode )

@@ -40,8 +40,8 @@ namespace Evveto.Formativ.Windows.AdminAPI
         void Skip(int count);
     }
 
-    [ComImport, Guid("75D54E94-2192-428C-B2CC-EB511CE6C189"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface DIADDomain
+    [ComImport, Guid("3225EDB4-F702-4F4C-B990-C6DE2A571144"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface Domain
     {
         string Name { get; }
         string Path { get; }
@@ -53,11 +53,6 @@ namespace Evveto.Formativ.Windows.AdminAPI
         string Version { get; }
         string LastModifiedBy { get; }
         PostOffices PostOffices { get; }
-    }
-
-    [ComImport, Guid("3225EDB4-F702-4F4C-B990-C6DE2A571144"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface Domain : DIADDomain
-    {
     }
 
     [ComImport, Guid("1833C7B8-F7E1-4EB5-982C-1883D0B7077E"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
@@ -73,8 +68,8 @@ namespace Evveto.Formativ.Windows.AdminAPI
         PostOffice Next();
     }
 
-    [ComImport, Guid("A75AD5D8-A36A-4E4D-BAFE-C1B2DB93AF25"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface DIADPostOffice
+    [ComImport, Guid("C0C763D4-CE21-41E0-88C7-0DD7B811D594"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface PostOffice
     {
         string Name { get; }
         string Path { get; }
@@ -88,11 +83,6 @@ namespace Evveto.Formativ.Windows.AdminAPI
         string DefaultSecurityLevel { get; }
         string AccessMode { get; }
         string DeliveryMode { get; }
-    }
-
-    [ComImport, Guid("C0C763D4-CE21-41E0-88C7-0DD7B811D594"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface PostOffice : DIADPostOffice
-    {
     }
 
     [ComImport, Guid("A658FFF3-1572-40B5-8A00-989ECD405482"), ClassInterface(ClassInterfaceType.None)]
